@@ -22,6 +22,19 @@ namespace Bee.Telemetry.OpenTelemetry
         private readonly TracerProvider _tracerProvider;
         private readonly Activity _rootTrace;
 
+        public OpenTelemetryClient(string serviceName)
+        {
+            _serviceName = serviceName;
+            _otelActivitySource = new ActivitySource(serviceName, OpenTelemetryServiceVersion);
+            _tracerProvider = Sdk.CreateTracerProviderBuilder()
+                .AddSource(serviceName)
+                .SetResourceBuilder(ResourceBuilder.CreateDefault().AddService(serviceName, serviceVersion: OpenTelemetryServiceVersion))
+                .AddConsoleExporter()
+                .Build();
+            // Continues the trace that a parent process injected, or starts a new one without it.
+            _rootTrace = _otelActivitySource.StartActivity(serviceName, ActivityKind.Internal, OpenTelemetryContextPropagator.Extract().ActivityContext);
+        }
+
         /// <summary>
         /// Returns null when no listener samples the activity, so callers must check the result
         /// before using it.
