@@ -34,7 +34,7 @@ namespace Bee.Telemetry.OpenTelemetry
 			// The context that is being ingested here only contains a trace ID and a span id. Generally a carrier
 			// will work in a context of a parent span so it's ok if we're missing a trace flag and the trace state
 			// because our next span will retain those.
-			Propagator.Inject(context, propagationObject, (_, _, value) => traceParent = value);
+			Propagator.Inject(context, propagationObject, (_, key, value) => { if (key == "traceparent") traceParent = value; });
 			
 			// We need to pass this context around:
 			// As there is no raw access to this metadata info. 

@@ -14,7 +14,7 @@ namespace Bee.Telemetry.OpenTelemetry.Tests
         private const string Key = "OPENTRACING_CONTEXT";
 
         [Fact]
-        public void InjectWritesTheCurrentActivityThroughDictionaryAndSetter()
+        public void InjectWritesTheCurrentActivityWithTraceStateThroughDictionaryAndSetter()
         {
             using var source = new ActivitySource("propagator-test");
             using var listener = new ActivityListener
@@ -24,6 +24,7 @@ namespace Bee.Telemetry.OpenTelemetry.Tests
             };
             ActivitySource.AddActivityListener(listener);
             using var activity = source.StartActivity("job");
+            activity.TraceStateString = "vendor=value";
             IContextInjector injector = new OpenTelemetryContextPropagator();
 
             var dictionary = new Dictionary<string, string>();
