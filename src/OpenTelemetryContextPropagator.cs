@@ -66,8 +66,7 @@ namespace Bee.Telemetry.OpenTelemetry
 			var carrier = new object();
 			// A null or unparsable value makes the propagator return the default context passed
 			// in.
-			var propagationContext = Propagator.Extract(default, carrier, (_, _) => new[] { value });
-			return propagationContext;
+			return Propagator.Extract(default, carrier, (_, _) => new[] { value });
 		}
 
 		public static PropagationContext Extract()
